@@ -91,8 +91,8 @@ namespace Melviren.Localization
 				throw new ArgumentNullException("msg");
 			if (context == null)
 				throw new ArgumentNullException("context");
-			// A missing translation comes back as an empty string through the custom marshaler,
-			// not as null.
+			// A missing translation comes back as null: the runtime does not call the custom
+			// marshaler for a null pointer.
 			return GetTranslation(_trans, msg, context);
 		}
 
