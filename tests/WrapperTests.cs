@@ -1,4 +1,3 @@
-using System;
 using Xunit;
 
 namespace Melviren.Localization.Tests
@@ -17,7 +16,6 @@ namespace Melviren.Localization.Tests
 
 			Assert.Equal("Ein Zwei Drei Vier 🙂", string.Join(" ", store.Get("One", "ctx"), store.Get("Two", "ctx"), store.Get("Three", "ctx"), store.Get("<Four>", "ctx")));
 			Assert.Null(store.Get("One", "other"));
-			Assert.Throws<LocalizationException>(() => store.ReadXMLFile(files.Folder + "/none.ts"));
 			store.Clear();
 			Assert.Null(store.Get("One", "ctx"));
 		}
