@@ -87,23 +87,20 @@ namespace
 	/// </summary>
 	struct TsParser
 	{
-		std::vector<std::string> path;
-		std::string text, context, source, translation;
+		std::string path, text, context, source, translation;
 		Entries entries;
 
 		static void Start(void* data, const XML_Char* name, const XML_Char**)
 		{
 			TsParser* p = static_cast<TsParser*>(data);
-			p->path.push_back(name);
+			p->path += std::string("/") + name;
 			p->text.clear();
 		}
 
 		static void End(void* data, const XML_Char*)
 		{
 			TsParser* p = static_cast<TsParser*>(data);
-			std::string at;
-			for (const auto& n : p->path)
-				at += "/" + n;
+			const std::string& at = p->path;
 			if (at == "/TS/context/name")
 				p->context = p->text;
 			else if (at == "/TS/context/message/source")
@@ -118,7 +115,7 @@ namespace
 				p->source.clear();
 				p->translation.clear();
 			}
-			p->path.pop_back();
+			p->path.erase(p->path.rfind('/'));
 			p->text.clear();
 		}
 
