@@ -141,6 +141,11 @@ namespace Melviren.Localization
 						{
 							_db.AddTranslationFile(_translationHelper.GetTranslationSetFilePath(moduleSet, Language));
 						}
+						catch (Exception)
+						{
+							// A set file that can't be read loads nothing; its messages fall back to
+							// the original text.
+						}
 						finally
 						{
 							lock (_loadingInBackgroundLock)
@@ -240,26 +245,26 @@ namespace Melviren.Localization
 		}
 
 		/// <summary>
-		/// Returns null when no translation exists, after waiting for every background load to
-		/// finish.
+		/// Returns null when no translation exists (an empty one counts as none), after waiting for
+		/// every background load to finish.
 		/// </summary>
 		private string FormatWithContext_p(string context, string message)
 		{
  			string translated=_db.Translate(message, context);
-			if (translated==null)
+			if (string.IsNullOrEmpty(translated))
 			{
 				lock (_loadingInBackgroundLock)
 				{
 					// Each finished background load pulses the lock, so the lookup is retried
 					// until it succeeds or no loads remain.
-					while (translated == null && _loadingInBackground > 0)
+					while (string.IsNullOrEmpty(translated) && _loadingInBackground > 0)
 					{
 						Monitor.Wait(_loadingInBackgroundLock);
 						translated=_db.Translate(message, context);
 					}
 				}
 			}
-			return translated;
+			return string.IsNullOrEmpty(translated) ? null : translated;
 		}
 
 		private string HandleMissingTranslation(string message, string context)

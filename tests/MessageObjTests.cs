@@ -7,12 +7,13 @@ namespace Melviren.Localization.Tests
 	public class MessageObjTests : IDisposable
 	{
 		private readonly TestFiles _files = new TestFiles();
+		private readonly TranslationProvider _provider = new TranslationProvider();
 		private readonly MessageObj _messages;
 
 		public MessageObjTests()
 		{
 			_messages = new MessageObj("de", _files);
-			_messages.SetTranslationProvider(new TranslationProvider());
+			_messages.SetTranslationProvider(_provider);
 		}
 
 		public void Dispose()
@@ -40,6 +41,8 @@ namespace Melviren.Localization.Tests
 			_messages.ReadTranslations(_files.Write("app.ts", "<TS><context><name>" + TestFiles.Context + "</name><message><source>Save</source><translation type=\"unfinished\"/></message></context></TS>"));
 			var missing = new List<string>();
 			_messages.MissingTranslation += (message, context) => missing.Add(message + "@" + context);
+			// An empty translation in the store counts as none.
+			new Wrapper(_provider.GetUnmanagedTranslationProvider()).Add("Quit", TestFiles.Context, "");
 
 			Assert.Equal("Save 1", _messages.Format("Save {0}", 1));
 			_messages.MarkMissingTranslations = true;
@@ -105,6 +108,12 @@ namespace Melviren.Localization.Tests
 
 			Assert.Single(_messages.ReadModuleSetTranslationsIfExisting("all", true));
 			Assert.Equal("Hilfe", _messages.Format("Help"));
+
+			// A set file that can't be read in the background loads nothing and the lookup falls back.
+			_files.Write("broken_de.ts", "<TS><context>");
+			_files.Write("broken_de.tsl", "<TSL><module><name>help</name></module></TSL>");
+			Assert.Single(_messages.ReadModuleSetTranslationsIfExisting("broken", true));
+			Assert.Equal("Quit", _messages.Format("Quit"));
 		}
 
 		[Fact]
