@@ -166,22 +166,22 @@ namespace Melviren.Localization
 		private List<string> GetModules(string moduleSet)
 		{
 			var modules = new List<string>();
-			// .TSL file is a list of included chapters (index)
-			var chapterFile = _translationHelper.GetTranslationSetFilePath(moduleSet, Language) + "l";
+			// .TSL file is a list of included modules (index)
+			var indexFile = _translationHelper.GetTranslationSetFilePath(moduleSet, Language) + "l";
 			
-			if (File.Exists(chapterFile))
+			if (File.Exists(indexFile))
 			{
 				var doc = new XmlDocument();
 				// External entities and DTDs are not resolved while loading the index.
 				doc.XmlResolver = null;
-				doc.Load(chapterFile);
+				doc.Load(indexFile);
 				var nodes = doc.SelectNodes("/TSL/module");
-				foreach (XmlNode chapterNode in nodes)
+				foreach (XmlNode moduleNode in nodes)
 				{
 					string name = null;
 					// Only the first "name" child of each module node is used; modules without one
 					// are skipped.
-					foreach (XmlNode node in chapterNode.ChildNodes)
+					foreach (XmlNode node in moduleNode.ChildNodes)
 					{
 						if (node.Name == "name")
 						{
